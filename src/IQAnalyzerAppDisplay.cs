@@ -8,7 +8,6 @@ using Agilent.SA.AppCommon;
 using Agilent.SA.Applications;
 using Agilent.SA.InstInterfaces;
 using Agilent.SA.Measurements;
-using Agilent.SA.Measurements.BandPowerMarker;
 using Agilent.SA.Measurements.ComplexSpectrum;
 using Agilent.SA.Measurements.Waveform;
 using Agilent.SA.Types;

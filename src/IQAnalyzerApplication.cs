@@ -360,6 +360,14 @@ namespace Agilent.SA.IQAnalyzerApplication
 
 		#endregion
 
+		private void InitializeDataObjectByMode()
+		{
+			// The center frequency that both measurements share takes the platform's frequency range.
+			Keysight.SA.Data.IFrequencyParameter centerFreq = DataDictionary.SafeGet<Keysight.SA.Data.IFrequencyParameter>("Center Frequency");
+			centerFreq.MaxValue = SetCfMax();
+			centerFreq.MinValue = SetCfMin();
+		}
+
         private double SetCfMax()
         {
             return Keysight.SA.Data.InputFreqSetParameter.LookupPlatformMaxFrequency(DataDictionary);
