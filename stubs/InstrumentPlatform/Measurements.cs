@@ -67,9 +67,10 @@ namespace Agilent.SA.Measurements
         /// <summary>A path with full bandwidth as it is; the narrow path becomes the wideband one where the device has it.</summary>
         public static IFPathMode GetNextWidestAvailablePathWithFullBW(IDataDictionary data, IFPathMode path)
         {
-            bool wideband = data.SafeGet<Hashtable>("PlatformDatabase").SafeGet<double>("WidebandIFBandwidth") > 0;
-            return path == IFPathMode.Narrow && wideband ? IFPathMode.UNEXTENDED : path;
+            return path == IFPathMode.Narrow && HasWidebandIF(data.SafeGet<Hashtable>("PlatformDatabase")) ? IFPathMode.UNEXTENDED : path;
         }
+
+        internal static bool HasWidebandIF(Hashtable platformDB) { return platformDB.SafeGet<double>("WidebandIFBandwidth") > 0; }
     }
 
     /// <summary>Creates IFPathMode (also m_IFPathBwcc) and IFPathModeAuto; auto on puts the path to Auto.</summary>
@@ -84,7 +85,7 @@ namespace Agilent.SA.Measurements
         {
             var dictionary = (DataDictionary)data;
             m_pdb = data.SafeGet<Hashtable>("PlatformDatabase");
-            var paths = ((IFPathMode[])Enum.GetValues(typeof(IFPathMode))).Where(path => path != IFPathMode.UNEXTENDED || m_pdb.SafeGet<double>("WidebandIFBandwidth") > 0);
+            var paths = ((IFPathMode[])Enum.GetValues(typeof(IFPathMode))).Where(path => path != IFPathMode.UNEXTENDED || IFPathStateHelpers.HasWidebandIF(m_pdb));
             m_IFPathMode = m_IFPathBwcc = dictionary.Put("IFPathMode", new EnumParameter<IFPathMode>(false, paths), IFPathMode.Auto);
             m_IFPathModeAuto = dictionary.Put("IFPathModeAuto", new BooleanParameter(), true);
             m_IFPathMode.SaveRecallType = m_IFPathModeAuto.SaveRecallType = Agilent.SA.Serialize.SaveRecallType.BothSaveRecall;

@@ -1,3 +1,4 @@
+using System;
 using System.Globalization;
 using System.Linq;
 using Agilent.SA.Application;
@@ -56,21 +57,21 @@ namespace IQAnalyzer.Tests
             using (var instrument = new Instrument())
             {
                 long memory = long.Parse(IoUtils.Settings["FastCaptureMemory"]);
-                string int16Limit = (memory / 4).ToString(), float32Limit = (memory / 8).ToString();
+                Func<string> lengthSetFarAbove = () =>
+                {
+                    instrument.Scpi(":FCAP:LENG 1e15");
+                    return instrument.Scpi(":FCAP:LENG?");
+                };
                 instrument.Scpi(":CONF:WAV");
                 instrument.Scpi(":WAV:SRAT 40000000");
-                instrument.Scpi(":FCAP:LENG 1e15");
-                Assert.Equal(int16Limit, instrument.Scpi(":FCAP:LENG?"));
+                Assert.Equal((memory / 4).ToString(), lengthSetFarAbove());
                 instrument.Scpi(":WAV:SRAT 50000000");
-                instrument.Scpi(":FCAP:LENG 1e15");
-                Assert.Equal(float32Limit, instrument.Scpi(":FCAP:LENG?"));
+                Assert.Equal((memory / 8).ToString(), lengthSetFarAbove());
                 instrument.Scpi(":CONF:SPEC");
-                instrument.Scpi(":FCAP:LENG 1e15");
-                Assert.Equal(int16Limit, instrument.Scpi(":FCAP:LENG?"));
+                Assert.Equal((memory / 4).ToString(), lengthSetFarAbove());
                 // A format that is chosen is kept, whatever the rate.
                 instrument.Scpi(":FCAP:FORM FLOAT32");
-                instrument.Scpi(":FCAP:LENG 1e15");
-                Assert.Equal(float32Limit, instrument.Scpi(":FCAP:LENG?"));
+                Assert.Equal((memory / 8).ToString(), lengthSetFarAbove());
             }
         }
     }
