@@ -40,8 +40,7 @@ namespace Keysight.Ccl.Api.UI.Scpi
 {
     public class OverlappedOperationEvent
     {
-        public bool IsSet { get; private set; }
-        public void Set() { IsSet = true; }
+        public void Set() { }
     }
 
     public class ScpiTree
