@@ -252,7 +252,7 @@ namespace Agilent.SA.IQAnalyzerApplication
 			// so these lines stay in this order.
 			m_fastCaptureActivated = DataDictionary.SafeGet<Keysight.SA.Data.IBooleanParameter>("FastCaptureActivated");
 			m_fastCaptureActivated.ValueChanged += OnFastCaptureActivated_ValueChanged;
-			m_FastCaptureWait = new ManualResetEvent(false);
+			m_FastCaptureWait = new ManualResetEvent(true);
 
 			var disableAdjustMinClip = new Keysight.SA.Data.BooleanParameter();
 			disableAdjustMinClip.Key = "DisableAdjustMinClip";
@@ -747,7 +747,8 @@ namespace Agilent.SA.IQAnalyzerApplication
 			{
 				// Blocks the fetch until fast capture deactivates. The event is reset when a
 				// capture starts in DoInit and set only when FastCaptureActivated turns false, so
-				// a fetch issued during capture waits for that capture to end.
+				// a fetch issued during capture waits for that capture to end. It is created set, so a
+				// fetch before any capture does not wait.
 				m_FastCaptureWait.WaitOne();
 				var currentMeasurment = ((CurrentMeasurement as Agilent.SA.Application.MeasurementBase));
 				Keysight.Ccl.Api.UI.ListValue listValue = currentMeasurment.GetFastCaptureData();

@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Threading.Tasks;
 using Agilent.SA.Application;
 using Agilent.SA.Application.ResourceCatalog.files.Common;
 using Agilent.SA.Utils;
@@ -15,6 +16,8 @@ namespace IQAnalyzer.Tests
         {
             using (var instrument = new Instrument())
             {
+                // A fetch before any capture answers.
+                Assert.True(Task.Run(() => instrument.Scpi(":FETC:FCAP?")).Wait(10000));
                 instrument.Scpi(":FCAP:LENG 8");
                 instrument.Scpi(":FCAP:BLOC 4");
                 instrument.Scpi(":INIT:FCAP");
