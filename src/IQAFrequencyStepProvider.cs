@@ -137,7 +137,7 @@ namespace Agilent.SA.IQAnalyzerApplication
                         // behavior for spectrum analysis, which makes the RPG step size equal to 
                         // the span divided by the number of NSTEP divisions.
 
-                        double step = (m_data.SafeGet<IFrequencyParameter>("Center Frequency")).Value / 200;
+                        double step = m_data.SafeGet<IFrequencyParameter>("Center Frequency").Value / 200;
                         double next = curVal + rawTicks * step;
                         return next;
                     }

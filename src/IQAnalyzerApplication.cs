@@ -562,7 +562,6 @@ namespace Agilent.SA.IQAnalyzerApplication
 				Agilent.SA.Measurements.IFPathStateHelpers.SetRecallingState(meas.Value.DataDictionary, true);
 			}
 
-			var PlatformDB = DataDictionary.SafeGet<System.Collections.Hashtable>("PlatformDatabase");
 			var ifPathAuto = DataDictionary["IFPathModeAuto"] as Keysight.SA.Data.IBooleanParameter;
 
 			// The mode's saved section may be absent, for example in a state file from another
@@ -591,8 +590,6 @@ namespace Agilent.SA.IQAnalyzerApplication
 
 		protected virtual void AddDependencyInfos()
 		{
-			var dataDic = DataDictionary;
-
 			DependencyResolver.Add(new Common.DR.PureSuperiorDepInfo(DataDictionary, "AmpcorTableEditorState", false));
 			DependencyResolver.Add(new Agilent.SA.Measurements.CorrectionStateDepInfo(DataDictionary));
 			DependencyResolver.Add(new Common.DR.PureSuperiorDepInfo(DataDictionary, "MPAdapterAmpcorTableEditorState", false));
@@ -645,7 +642,7 @@ namespace Agilent.SA.IQAnalyzerApplication
 		{
 			Agilent.SA.Application.FastCaptureCommon.TraceWritelineIf("START IQAnalyzerApplication.InitFastCapture", Thread.CurrentThread);
 
-			var currentMeasurment = ((CurrentMeasurement as Agilent.SA.Application.MeasurementBase));
+			var currentMeasurment = CurrentMeasurement as Agilent.SA.Application.MeasurementBase;
 
 			// Can't do this via Check() on the Scpi node, whose purpose seems to be only \for FastCaptureAvailable check. Perhaps this should take the place or supplement that logic, though.
 			Keysight.SA.Data.IBooleanParameter fastCaptureAvailable = DataDictionary.SafeGet<Keysight.SA.Data.IBooleanParameter>("FastCaptureAvailable");
@@ -750,7 +747,7 @@ namespace Agilent.SA.IQAnalyzerApplication
 				// a fetch issued during capture waits for that capture to end. It is created set, so a
 				// fetch before any capture does not wait.
 				m_FastCaptureWait.WaitOne();
-				var currentMeasurment = ((CurrentMeasurement as Agilent.SA.Application.MeasurementBase));
+				var currentMeasurment = CurrentMeasurement as Agilent.SA.Application.MeasurementBase;
 				Keysight.Ccl.Api.UI.ListValue listValue = currentMeasurment.GetFastCaptureData();
 				return listValue;
 			}
