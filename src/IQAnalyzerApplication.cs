@@ -364,16 +364,16 @@ namespace Agilent.SA.IQAnalyzerApplication
 		{
 			// The center frequency that both measurements share takes the platform's frequency range.
 			Keysight.SA.Data.IFrequencyParameter centerFreq = DataDictionary.SafeGet<Keysight.SA.Data.IFrequencyParameter>("Center Frequency");
-			centerFreq.MaxValue = SetCfMax();
-			centerFreq.MinValue = SetCfMin();
+			centerFreq.MaxValue = GetCfMax();
+			centerFreq.MinValue = GetCfMin();
 		}
 
-        private double SetCfMax()
+        private double GetCfMax()
         {
             return Keysight.SA.Data.InputFreqSetParameter.LookupPlatformMaxFrequency(DataDictionary);
         }
 
-        private double SetCfMin()
+        private double GetCfMin()
         {
             return Keysight.SA.Data.InputFreqSetParameter.LookupPlatformMinFrequency(DataDictionary);
         }
