@@ -644,7 +644,7 @@ namespace Agilent.SA.IQAnalyzerApplication
 
 			var currentMeasurment = CurrentMeasurement as Agilent.SA.Application.MeasurementBase;
 
-			// Can't do this via Check() on the Scpi node, whose purpose seems to be only \for FastCaptureAvailable check. Perhaps this should take the place or supplement that logic, though.
+			// Can't do this via Check() on the Scpi node, whose purpose seems to be only for FastCaptureAvailable check. Perhaps this should take the place or supplement that logic, though.
 			Keysight.SA.Data.IBooleanParameter fastCaptureAvailable = DataDictionary.SafeGet<Keysight.SA.Data.IBooleanParameter>("FastCaptureAvailable");
 
 			// Check for availability for this type of measurement.
