@@ -742,10 +742,10 @@ namespace Agilent.SA.IQAnalyzerApplication
 			Keysight.SA.Data.IBooleanParameter fcAvailable = DataDictionary.SafeGet<Keysight.SA.Data.IBooleanParameter>("FastCaptureAvailable");
 			if (fcAvailable.Value)
 			{
-				// Blocks the fetch until fast capture deactivates. The event is reset when a
-				// capture starts in DoInit and set only when FastCaptureActivated turns false, so
-				// a fetch issued during capture waits for that capture to end. It is created set, so a
-				// fetch before any capture does not wait.
+				// Blocks the fetch until fast capture deactivates. The event is created set, reset
+				// when a capture starts in DoInit and set again when FastCaptureActivated turns
+				// false, so a fetch issued during capture waits for that capture to end and a fetch
+				// before any capture does not wait.
 				m_FastCaptureWait.WaitOne();
 				var currentMeasurment = CurrentMeasurement as Agilent.SA.Application.MeasurementBase;
 				Keysight.Ccl.Api.UI.ListValue listValue = currentMeasurment.GetFastCaptureData();
